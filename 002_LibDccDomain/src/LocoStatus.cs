@@ -1,0 +1,12 @@
+namespace LibDccDomain
+{
+    public enum LocoStatus
+    {
+        Undefined,
+        Operational,
+        Cleaning,
+        Maintenance,
+        MissingParts,
+        OutOfOrder
+    }
+}

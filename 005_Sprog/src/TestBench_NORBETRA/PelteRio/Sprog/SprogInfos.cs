@@ -1,0 +1,8 @@
+namespace BrireNex.Sprog
+{
+    enum SpeedDirection
+    {
+        Reverse = -1,
+        Forward = 1
+    }
+}
