@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.IO.Ports;
-using BrireNex.Templates;
 
 namespace BrireNex.UsbGCE
 {
@@ -170,9 +169,8 @@ namespace BrireNex.UsbGCE
                 if (!bFind)
                     throw CreateDeviceException(ERR_QUERY_TIMEOUT, null);
 
-                // car carte a deux relais
-                bRetValue[0] = Convert.ToBoolean(bAnswer[i + 2] - '0');
-                bRetValue[1] = Convert.ToBoolean(bAnswer[i + 6] - '0');
+                for (int iRelay = 0; iRelay < NumberOfRelay; iRelay++)
+                    bRetValue[iRelay] = Convert.ToBoolean(bAnswer[i + 2 + (iRelay * 4)] - '0');
                 return bRetValue;
             }
             finally

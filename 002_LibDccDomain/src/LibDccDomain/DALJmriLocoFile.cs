@@ -397,7 +397,7 @@ namespace LibDccDomain
             }
             locoFile.FileFileName = CreateLocoFileFileName(locoFile) + FILE_EXT;
             locoFile.SetCreationDate();
-            XmlTextWriter xmlWriter = new XmlTextWriter(_strMainFolderPath + @"\" + locoFile.FileFileName, System.Text.Encoding.UTF8);
+            XmlTextWriter xmlWriter = new XmlTextWriter(Path.Combine(_strMainFolderPath, locoFile.FileFileName), System.Text.Encoding.UTF8);
             xmlWriter.Formatting = System.Xml.Formatting.Indented;
             xmlWriter.WriteStartDocument();
             xmlWriter.WriteDocType(XML_ROOT_NODE, null, "/xml/DTD/locomotive-config.dtd", null);
@@ -460,7 +460,7 @@ namespace LibDccDomain
         /// <param name="locoFile"></param>
         public void RemoveLocoFile(LocoFile locoFile)
         {
-            string strFilePath = _strMainFolderPath + "\\" + locoFile.FileFileName;
+            string strFilePath = Path.Combine(_strMainFolderPath, locoFile.FileFileName);
             if (!File.Exists(strFilePath))
             {
                 return;
@@ -489,7 +489,7 @@ namespace LibDccDomain
         /// <returns></returns>
         public bool LocoFileAlreadyExistInMainFolder(LocoFile locoFile)
         {
-            return File.Exists(_strMainFolderPath + "\\" + CreateLocoFileFileName(locoFile) + FILE_EXT);
+            return File.Exists(Path.Combine(_strMainFolderPath, CreateLocoFileFileName(locoFile) + FILE_EXT));
         }
 
         /// <summary>

@@ -45,7 +45,7 @@ namespace LibDccDomain
 
         public void SaveList(string folderPath)
         {
-            string fullPath = folderPath + @"\" + Resources.dalLocoFileListExportFileName + ".csv";
+            string fullPath = Path.Combine(folderPath, Resources.dalLocoFileListExportFileName + ".csv");
             List<string> buffer = new List<string>();
             foreach(List<string> currentLineValues in _currentList)
             {

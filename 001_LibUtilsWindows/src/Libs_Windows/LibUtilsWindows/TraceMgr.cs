@@ -130,7 +130,7 @@ namespace ElviMex.Utils.Windows
         /// </param>
         public void Initialization(string strExeFolder, string strLogFileName, bool bShowErrMsg)
         {
-            _strLogFilePath = strExeFolder + @"\" + strLogFileName;
+            _strLogFilePath = Path.Combine(strExeFolder, strLogFileName);
             _bShowErrMsg = bShowErrMsg;
         }
 

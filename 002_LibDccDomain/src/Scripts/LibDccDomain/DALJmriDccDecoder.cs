@@ -242,7 +242,7 @@ namespace LibDccDomain
 			jmriVar.DefaultValue = GetAttributeSafelyInt(variableNode, XML_ATT_VALUE_DEF, 0, strFilePath);
 			jmriVar.DecoderOutput = GetAttributeSafelyInt(variableNode, XML_ATT_MIN_OUT, -1, strFilePath);
 
-			XmlNode valueNode = variableNode.SelectSingleNode(XML_NODE_DECVAL);
+			XmlNode valueNode = variableNode.SelectSingleNode(XML_NODE_DECVAL) ?? variableNode.SelectSingleNode(XML_NODE_INDEXEDVAL);
 			if (valueNode != null)
 			{
 				jmriVar.MinimumValue = GetAttributeSafelyInt(valueNode, XML_ATT_VALUE_MIN, 0, strFilePath);
@@ -297,7 +297,7 @@ namespace LibDccDomain
 		/// <returns></returns>
 		private string GetPathFromIncludeAttribute(XmlNode xmlNode)
 		{
-			return GetAttributeSafely(xmlNode, "href").Replace("http://jmri.org/xml/decoders", _strDecodersFolderPath).Replace("/", "\\");
+			return GetAttributeSafely(xmlNode, "href").Replace("http://jmri.org/xml/decoders", _strDecodersFolderPath).Replace('/', Path.DirectorySeparatorChar);
 		}
 
 		/// <summary>

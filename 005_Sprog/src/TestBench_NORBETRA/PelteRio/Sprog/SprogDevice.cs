@@ -1,4 +1,3 @@
-using DrvTemplates;
 using System;
 using System.Collections;
 using System.Collections.Generic;
