@@ -25,10 +25,10 @@ namespace Program.Tests
         {
             string strFile = Path.GetTempFileName();
             Dictionary<string, string> dic = new Dictionary<string, string> { { "Light", "Feux" }, { "Sound", ">>Light" } };
-            DALJmriTranslator.SaveDictionaryInFile(dic, "1.2", strFile);
+            DALJmriTranslator.SaveDictionaryInFile(dic, "1.2;beta", strFile);
             string strVersion;
             Assert.Equal(dic, DALJmriTranslator.LoadDictionaryFromFile(strFile, out strVersion));
-            Assert.Equal("1.2", strVersion);
+            Assert.Equal("1.2;beta", strVersion);
             Assert.Empty(DALJmriTranslator.LoadDictionaryFromFile(strFile + ".absent", out strVersion));
             Assert.Equal("?", strVersion);
         }

@@ -39,7 +39,7 @@ namespace LibDccDomain
             }
 
             Dictionary<string, string> retour = new Dictionary<string, string>();
-            foreach (string line in arrLines)
+            foreach (string line in arrLinesWithoutVersion)
             {
                 string[] keyValue = line.Split(';');
                 if (keyValue.Length > 1)
