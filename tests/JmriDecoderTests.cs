@@ -10,7 +10,9 @@ namespace Program.Tests
     {
         private class ProgressBar : IProgressBar
         {
-            public int Value { get; set; }
+            private int _iValue;
+            public DALJmriDccDecoder StopAfterEachFile;
+            public int Value { get { return _iValue; } set { _iValue = value; if (StopAfterEachFile != null) StopAfterEachFile.StopLoadingFile(); } }
             public int MinimumValue { get; set; }
             public int MaximumValue { get; set; }
         }
@@ -107,8 +109,9 @@ namespace Program.Tests
 
             ProgressBar progressBar = new ProgressBar();
             DALJmriDccDecoder dalStopped = new DALJmriDccDecoder(strFolder, progressBar);
-            dalStopped.StopLoadingFile();
-            Assert.Equal(3, dalStopped.LoadAllFiles(true).Count + dalStopped.LoadingErrorStack.Count);
+            progressBar.StopAfterEachFile = dalStopped;
+            dalStopped.LoadAllFiles(true);
+            Assert.Equal(1, progressBar.Value);
         }
 
         [Fact]
