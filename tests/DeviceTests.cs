@@ -140,7 +140,15 @@ namespace Program.Tests
                 Assert.Equal(0, sprog.SetTestBenchFunction(1234, 13, true));
                 Assert.Equal(0, sprog.SetTestBenchFunctionAccessory(511, 1, true));
                 Assert.Equal(SprogDevice.ERR_HD_ACCESSORY_ADDRESS_TOO_HIGH, sprog.SetTestBenchFunctionAccessory(512, 1, true));
-                foreach (string strCommand in new[] { "> 13", "< 13", "< 2", "O 03 90 ", "O c4 d2 de 01 ", "O bf 89 " })
+                // mode 14 crans : l'arrêt d'urgence vaut 1
+                SprogMode mode;
+                Assert.Equal(0, sprog.GetMode(out mode));
+                mode._10_Sp28 = false;
+                mode._09_Sp14 = true;
+                Assert.Equal(0, sprog.SetMode(mode));
+                Assert.Equal(0, sprog.SetTestBenchSpeed(5));
+                Assert.Equal(0, sprog.SetTestBenchSpeedEmergencyStop());
+                foreach (string strCommand in new[] { "> 13", "< 13", "< 2", "O 03 90 ", "O c4 d2 de 01 ", "O bf 89 ", "> 6", "> 1" })
                     Assert.True(standIn.Received(strCommand), strCommand);
                 sprog.CloseSprog();
             }

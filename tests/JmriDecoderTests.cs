@@ -138,7 +138,7 @@ namespace Program.Tests
 
             DALJmriDccDecoder dalNoFolder = new DALJmriDccDecoder(Path.Combine(strFolder, "absent"), null);
             Assert.Empty(dalNoFolder.LoadAllFiles(true));
-            Assert.Single(dalNoFolder.LoadingErrorStack);
+            Assert.Equal("Le répertoire des décodeurs JMRI '" + Path.Combine(strFolder, "absent") + "' ne semble pas valide.", Assert.Single(dalNoFolder.LoadingErrorStack).Title);
         }
 
         [Fact]
@@ -146,12 +146,14 @@ namespace Program.Tests
         {
             string strFolder = MakeFolder();
             DALJmriDccDecoder dal = new DALJmriDccDecoder(strFolder, null);
+            File.WriteAllText(Path.Combine(strFolder, "Acme_Alpha.xml"), ALPHA.Replace("<xi:include", "<ivariable CV='258' PI='16' label='Son'/><xi:include"));
             JmriDccDecoder alpha = dal.LoadFile(Path.Combine(strFolder, "Acme_Alpha.xml"));
             string strSaved = Path.Combine(strFolder, "saved", "Acme_Alpha_copie.xml");
             Directory.CreateDirectory(Path.GetDirectoryName(strSaved));
 
             dal.SaveFile(strSaved, alpha, "Atelier", 12, 67);
             JmriDccDecoder copy = dal.LoadFile(strSaved);
+            Assert.Contains("CVName=\"16.258\"", File.ReadAllText(strSaved));
 
             Assert.Empty(dal.LoadingErrorStack);
             Assert.Equal(new[] { "Alpha", "Acme", "Alpha 21" }, new[] { copy.Family, copy.Manufacturer, copy.ListModels[0].Name });

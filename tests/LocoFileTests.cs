@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using ElviMex.Utils;
@@ -68,9 +69,16 @@ namespace Program.Tests
             Assert.Equal(0, loaded.DccActionsList.Find(DccAction.ByCvAddress(1)).CvValue);
             List<TreeViewReportStructure> listErrors = dal.LoadingErrorReport;
             Assert.Equal(3, listErrors.Count);
-            Assert.Contains(listErrors, e => e.Status == TreeViewReportStatus.FATALERROR && e.Title.Contains("casse.xml"));
-            Assert.Contains(listErrors, e => e.Status == TreeViewReportStatus.ERROR && e.Title.Contains("vide.xml"));
-            Assert.Contains(listErrors, e => e.Status == TreeViewReportStatus.ERROR && e.Messages.Contains("Value : soixante"));
+            Assert.Contains(listErrors, e => e.Status == TreeViewReportStatus.FATALERROR && e.Title == "Un problème est survenu lors du chargement du fichier '"
+                + Path.Combine(strFolder, "casse.xml") + "' ; le fichier a été ignoré pour le motif suivant :\n" + e.Messages[0]);
+            Assert.Contains(listErrors, e => e.Status == TreeViewReportStatus.ERROR && e.Title == "ERREUR : le fichier JMRI 'vide.xml' ne semble pas valide.\n"
+                + "Le tag 'locomotive' caractérisant le type de fichier est inexistant." && e.Messages[0] == "ERREUR : Aucun attribut 'locomotive' trouvé.");
+            Assert.Contains(listErrors, e => e.Status == TreeViewReportStatus.ERROR && e.Messages.Contains("Value : soixante")
+                && e.Title == "ERREUR LORS DU TRAITEMENT DE L'ATTRIBUT XML 'value' ; Valeur inattendue rencontrée.");
+
+            string strNoFolder = Path.Combine(strFile, "locos");
+            Exception exception = Assert.ThrowsAny<Exception>(() => new DALJmriLocoFile(strNoFolder).SaveLocoFile(MakeLoco("BB 8100", "", 81)));
+            Assert.Equal("Impossible de créer le répertoire principal des fiches locomotives '" + strNoFolder + "'.", exception.Message);
         }
 
         [Fact]

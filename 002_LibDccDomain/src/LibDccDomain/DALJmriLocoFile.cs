@@ -101,8 +101,8 @@ namespace LibDccDomain
             XmlNode singleNode = parentNode.SelectSingleNode(xpath);
             if (singleNode == null)
             {
-                _listErrorReport.Add(new DALJmriLocoFileLoadingError(Properties.Resources.dalJmriLocoXmlFileNotValid + fileName, TreeViewReportStatus.ERROR,
-                    Properties.Resources.dalJmriLocoXmlNodeNotFound + xpath));
+                _listErrorReport.Add(new DALJmriLocoFileLoadingError(string.Format(Properties.Resources.dalJmriLocoXmlFileNotValid, fileName), TreeViewReportStatus.ERROR,
+                    string.Format(Properties.Resources.dalJmriLocoXmlNodeNotFound, xpath)));
                 return null;
             }
             return singleNode;
@@ -143,7 +143,7 @@ namespace LibDccDomain
             {
                 return iResult;
             }
-            _listErrorReport.Add(new DALJmriLocoFileLoadingError(Properties.Resources.dalJmriLocoXmlAttributeNotValid + attr, TreeViewReportStatus.ERROR,
+            _listErrorReport.Add(new DALJmriLocoFileLoadingError(string.Format(Properties.Resources.dalJmriLocoXmlAttributeNotValid, attr), TreeViewReportStatus.ERROR,
                 "Value : " + strAttrib, "File : " + fileName));
             return 0;
         }
@@ -302,7 +302,7 @@ namespace LibDccDomain
             }
             catch (Exception ex)
             {
-                _listErrorReport.Add(new DALJmriLocoFileLoadingError(Properties.Resources.dalJmriLocoMainLoadingFileError + strFilePath, TreeViewReportStatus.FATALERROR,
+                _listErrorReport.Add(new DALJmriLocoFileLoadingError(string.Format(Properties.Resources.dalJmriLocoMainLoadingFileError, strFilePath, ex.Message), TreeViewReportStatus.FATALERROR,
                     ex.Message));
                 return null;
             }
@@ -392,7 +392,7 @@ namespace LibDccDomain
                 }
                 catch (Exception e)
                 {
-                    throw new Exception(Properties.Resources.dalJmriLocoMainFolderCannotCreate, e);
+                    throw new Exception(string.Format(Properties.Resources.dalJmriLocoMainFolderCannotCreate, _strMainFolderPath), e);
                 }
             }
             locoFile.FileFileName = CreateLocoFileFileName(locoFile) + FILE_EXT;

@@ -344,7 +344,7 @@ namespace LibDccDomain
 		{
 			xmlWriter.WriteStartElement(XML_NODE_INDEXED_VARIABLE);
 			bool bCvFirst = cvFirst ?? true;
-			string strFullCvValueAsDef = Utils.BuildCvAddressFull(jmriVar.CV, jmriVar.PrimaryIndex, jmriVar.SecondaryIndex, bCvFirst);
+			string strFullCvValueAsDef = Utils.BuildCvAddressFull(jmriVar.CV, jmriVar.PrimaryIndex == -1 ? (int?)null : jmriVar.PrimaryIndex, jmriVar.SecondaryIndex == -1 ? (int?)null : jmriVar.SecondaryIndex, bCvFirst);
 			xmlWriter.WriteAttributeString(XML_ATT_CV_NAME, strFullCvValueAsDef);
 
 			if (jmriVar.PrimaryIndex != -1)
@@ -655,7 +655,7 @@ namespace LibDccDomain
 			//load the files
 			if (!Directory.Exists(_strDecodersFolderPath))
 			{
-				_listLoadingErrorStack.Add(new DALDccDecoderJmriLoadingError(Properties.Resources.dalDecoderJmriFolderNotValid));
+				_listLoadingErrorStack.Add(new DALDccDecoderJmriLoadingError(string.Format(Properties.Resources.dalDecoderJmriFolderNotValid, _strDecodersFolderPath)));
 				return new List<JmriDccDecoder>();
 			}
 			string[] arrayFilesPathAllDecs = Directory.GetFiles(_strDecodersFolderPath, "*.xml", SearchOption.TopDirectoryOnly);

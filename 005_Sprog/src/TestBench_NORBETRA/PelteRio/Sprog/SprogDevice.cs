@@ -667,7 +667,7 @@ namespace BrireNex.Sprog
                 return lrc;
 
             // Calcul de la vitesse à envoyer pour un E
-            int iValue = Convert.ToInt32(currentMode._10_Sp28) * 2 + Convert.ToInt32(currentMode._11_Sp128);
+            int iValue = Convert.ToInt32(currentMode._09_Sp14) + Convert.ToInt32(currentMode._10_Sp28) * 2 + Convert.ToInt32(currentMode._11_Sp128);
 
             string strCommand;
             // Progammation du sens de la vitesse
