@@ -52,7 +52,7 @@ namespace Program.Tests
             Assert.Single(curve);
             Assert.Equal(60, curve[0].CvValue);
             int iMin, iMax, iAverage;
-            Assert.False(translator.InvertBasicSpeedCurve(curve, out iMin, out iMax, out iAverage));
+            Assert.True(translator.InvertBasicSpeedCurve(curve, out iMin, out iMax, out iAverage));
             Assert.Equal(new[] { -1, 50, -1 }, new[] { iMin, iMax, iAverage });
         }
 
@@ -72,6 +72,7 @@ namespace Program.Tests
             Assert.True(Utils.IsIndexedVariableCV(new DccAction("3.16", 1).CvAddressFull));
             Assert.True(DccAction.ByCvPiSiAddresses(3, 16, null)(new DccAction(3, 16, -1, 0)));
             Assert.False(DccAction.ByCvPiSiAddresses(3, 17, null)(new DccAction(3, 16, -1, 0)));
+            Assert.False(DccAction.ByCvPiSiAddresses(3, 16, null)(new DccAction(3, 0)));
 
             System.Collections.BitArray bits = new System.Collections.BitArray(8);
             bits[2] = true;

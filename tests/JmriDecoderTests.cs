@@ -87,6 +87,7 @@ namespace Program.Tests
             Assert.Equal(new[] { 200, 64 }, new[] { alpha.GetCV(3).MaximumValue, alpha.GetCV(257).MaximumValue });
             Assert.Equal(32, Utils.GetCvValueForFirstBitUsed(alpha.GetCV(29).BitUsed));
             Assert.Equal(16, alpha.GetCV(257).PrimaryIndex);
+            Assert.Equal("257.16.0", string.Format("{0}", alpha.GetCV(257)));
             Assert.Equal("F0 en avant", alpha.GetCV(33).FunctionName);
             Assert.False(alpha.ContainsCV(2));
             Assert.Equal(-1, alpha.GetCV(2).PrimaryIndex);

@@ -24,7 +24,7 @@ namespace Program.Tests
         public void DictionarySavedThenLoadedGivesItBack()
         {
             string strFile = Path.GetTempFileName();
-            Dictionary<string, string> dic = new Dictionary<string, string> { { "Light", "Feux" }, { "Sound", ">>Light" } };
+            Dictionary<string, string> dic = new Dictionary<string, string> { { "Light", "Feux" }, { "Sound", ">>Light" }, { "Headlight", "Feux; avant" } };
             DALJmriTranslator.SaveDictionaryInFile(dic, "1.2;beta", strFile);
             string strVersion;
             Assert.Equal(dic, DALJmriTranslator.LoadDictionaryFromFile(strFile, out strVersion));

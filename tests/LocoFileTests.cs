@@ -79,6 +79,10 @@ namespace Program.Tests
             string strNoFolder = Path.Combine(strFile, "locos");
             Exception exception = Assert.ThrowsAny<Exception>(() => new DALJmriLocoFile(strNoFolder).SaveLocoFile(MakeLoco("BB 8100", "", 81)));
             Assert.Equal("Impossible de créer le répertoire principal des fiches locomotives '" + strNoFolder + "'.", exception.Message);
+            File.Delete(strFile);
+            dal.UpdateLocoFileStatus(loaded, LocoStatus.Maintenance);
+            Assert.False(File.Exists(strFile));
+            Assert.Equal(4, dal.LoadingErrorReport.Count);
         }
 
         [Fact]

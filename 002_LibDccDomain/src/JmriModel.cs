@@ -23,7 +23,7 @@ namespace LibDccDomain
         #endregion
 
         #region METHODE(S) PUBLIQUE(S)
-        public string ToString()
+        public override string ToString()
         {
             return this._strName;
         }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using ElviMex.Utils;
 
 namespace LibDccDomain
@@ -26,7 +27,7 @@ namespace LibDccDomain
 
         private string TranslateAndReplace(string strText, string strKey)
         {
-            return strText.Replace(strKey, this._dicJmriToFrench[this.GetFinalKey(strKey)]);
+            return Regex.Replace(strText, Regex.Escape(strKey), this._dicJmriToFrench[this.GetFinalKey(strKey)].Replace("$", "$$"), RegexOptions.IgnoreCase);
         }
 
         #region METHODE(S) DELEGUEE(S)
@@ -64,7 +65,7 @@ namespace LibDccDomain
             iMinLength = int.MaxValue;
             for (int i = 0; i < listKeyFound.Count; i++)
             {
-                iLength = text.Replace(listKeyFound[i], "").Length;
+                iLength = Regex.Replace(text, Regex.Escape(listKeyFound[i]), "", RegexOptions.IgnoreCase).Length;
                 if (iLength <= iMinLength)
                 {
                     iMinLength = iLength;

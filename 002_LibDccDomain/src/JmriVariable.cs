@@ -68,7 +68,7 @@ namespace LibDccDomain
             }
         }
 
-        public string ToString()
+        public override string ToString()
         {
             string strCvAddressFull = this._iCV.ToString();
 

@@ -162,13 +162,13 @@ namespace LibDccDomain
             {
                 bool fIsSame;
                 fIsSame = dccAction.CvAddress == iCv;
-                if (dccAction.PiAddress.HasValue)
+                if (dccAction.PiAddress.HasValue || iPi.HasValue)
                 {
-                    fIsSame &= (dccAction.PiAddress.Value == (iPi ?? -1));
+                    fIsSame &= ((dccAction.PiAddress ?? -1) == (iPi ?? -1));
                 }
-                if (dccAction.SiAddress.HasValue)
+                if (dccAction.SiAddress.HasValue || iSi.HasValue)
                 {
-                    fIsSame &= (dccAction.SiAddress.Value == (iSi ?? -1));
+                    fIsSame &= ((dccAction.SiAddress ?? -1) == (iSi ?? -1));
                 }
                 return fIsSame;
             };

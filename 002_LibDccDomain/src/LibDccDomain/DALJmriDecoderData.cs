@@ -28,7 +28,7 @@ namespace LibDccDomain
             }
 
             string[] strLines = System.IO.File.ReadAllLines(strFilePath);
-            if ((strLines.Length <= 1) || (strLines[0] != UI_HEADER_FILE))
+            if ((strLines.Length < 1) || (strLines[0] != UI_HEADER_FILE))
             {
                 return null;
             }

@@ -478,6 +478,10 @@ namespace LibDccDomain
             // mise à jour en lecture fichier (pour éviter modif liste actions qui peut être triée)
             string strFilePath = Path.Combine(_strMainFolderPath, locoFile.FileFileName);
             LocoFile lafTemp = LoadLocoFile(strFilePath);
+            if (lafTemp == null)
+            {
+                return;
+            }
             lafTemp.Status = newStatus;
             SaveLocoFile(lafTemp);
         }

@@ -23,7 +23,7 @@ namespace LibDccDomain
 
             // On décale le tableau si une ligne supplémentaire contient la version du fichier
             string[] arrLinesWithoutVersion;
-            if (arrLines[0].Contains(VERSION_PREFIX))
+            if ((arrLines.Length > 0) && arrLines[0].Contains(VERSION_PREFIX))
             {
                 arrLinesWithoutVersion = new string[arrLines.Length - 1];
                 for (int i = 1; i < arrLines.Length; i++)
@@ -41,7 +41,7 @@ namespace LibDccDomain
             Dictionary<string, string> retour = new Dictionary<string, string>();
             foreach (string line in arrLinesWithoutVersion)
             {
-                string[] keyValue = line.Split(';');
+                string[] keyValue = line.Split(new char[] { ';' }, 2);
                 if (keyValue.Length > 1)
                 {
                     retour.Add(keyValue[0], keyValue[1]);

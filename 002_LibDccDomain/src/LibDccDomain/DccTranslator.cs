@@ -229,7 +229,7 @@ namespace LibDccDomain
             DccAction dccMinV = listDccActions.Find(DccAction.ByCvAddress(2));   // optionnel
             DccAction dccMaxV = listDccActions.Find(DccAction.ByCvAddress(5));
             DccAction dccAverageV = listDccActions.Find(DccAction.ByCvAddress(6));   // optionnel
-            bool fResult = ((dccMinV != null) && (dccMaxV != null) && (dccAverageV != null));
+            bool fResult = (dccMaxV != null) && ((dccMinV != null) || !_decoderType.ContainsCV(2)) && ((dccAverageV != null) || !_decoderType.ContainsCV(6));
 
             if (dccMinV != null)
             {

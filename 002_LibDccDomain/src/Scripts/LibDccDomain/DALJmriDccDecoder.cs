@@ -552,7 +552,7 @@ namespace LibDccDomain
 				if (GetAttributeSafely(node, XML_ATT_LABEL) == XML_ATT_SI_CV || GetAttributeSafely(node, XML_ATT_ITEM) == XML_ATT_SI_CV)
 					jmriDecoder.SecondaryIndexCV = GetAttributeSafelyInt(node, XML_ATT_VALUE_DEF, 0, strFilePath);
 				if (GetAttributeSafely(node, XML_ATT_LABEL) == XML_ATT_CVFIRST || GetAttributeSafely(node, XML_ATT_ITEM) == XML_ATT_CVFIRST)
-					jmriDecoder.IndexedFirstCV = string.Equals(node.Attributes[XML_ATT_VALUE_DEF].InnerText, "true", StringComparison.OrdinalIgnoreCase);
+					jmriDecoder.IndexedFirstCV = string.Equals(GetAttributeSafely(node, XML_ATT_VALUE_DEF), "true", StringComparison.OrdinalIgnoreCase);
 			}
 			//described as node in capability, for example NCE Nixie Decoder
 			if (!jmriDecoder.PrimaryIndexCV.HasValue)
@@ -716,6 +716,8 @@ namespace LibDccDomain
 
 			XmlTextWriter xmlWriter = new XmlTextWriter(strFilePath, Encoding.UTF8);
 			xmlWriter.Formatting = Formatting.Indented;
+			try
+			{
 
 			// start document	
 			xmlWriter.WriteStartDocument();
@@ -847,7 +849,11 @@ namespace LibDccDomain
 			xmlWriter.WriteEndElement();
 
 			xmlWriter.WriteEndElement(); //</decoder-config>
-			xmlWriter.Close();
+			}
+			finally
+			{
+				xmlWriter.Close();
+			}
 		}
 		
 		/// <summary>
