@@ -23,6 +23,8 @@ namespace Program.Tests
         [Fact]
         public void ProductKeysAreListed()
         {
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\QuareVan", false);
+            Assert.Empty(RegEdit.GetQuareVanKeys());
             Registry.CurrentUser.CreateSubKey(@"Software\QuareVan\DccCenter").Close();
             Registry.CurrentUser.CreateSubKey(@"Software\QuareVan\TestBench").Close();
             List<string> listKeys = RegEdit.GetQuareVanKeys();

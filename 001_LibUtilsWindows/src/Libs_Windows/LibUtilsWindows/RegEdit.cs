@@ -222,12 +222,13 @@ namespace ElviMex.Utils.Windows
 
             if (Soft == null)
             {
-                currentUser_HKEY.CreateSubKey(_strPrimaryKey + _strAppNameKey + strPath);
+                currentUser_HKEY.CreateSubKey(_strPrimaryKey + _strAppNameKey + strPath).Close();
                 Soft = currentUser_HKEY.OpenSubKey(_strPrimaryKey + _strAppNameKey + strPath, true);
             }
 
             //Ecriture dans la base de registre
             Soft.SetValue(strNameKey, objValue);
+            Soft.Close();
 
             //Fermeture de l'objet RegistryKey générale
             currentUser_HKEY.Close();
@@ -300,8 +301,14 @@ namespace ElviMex.Utils.Windows
 
         public static List<string> GetQuareVanKeys()
         {
-            string[] strArraySubKeys = Registry.CurrentUser.OpenSubKey(STR_PRIMARY_KEY, true).GetSubKeyNames();
+            RegistryKey primaryKey = Registry.CurrentUser.OpenSubKey(STR_PRIMARY_KEY, true);
             List<string> ListSubKeys = new List<string>();
+            if (primaryKey == null)
+            {
+                return ListSubKeys;
+            }
+            string[] strArraySubKeys = primaryKey.GetSubKeyNames();
+            primaryKey.Close();
             foreach (var subkey in strArraySubKeys)
             {
                 ListSubKeys.Add(subkey);
@@ -456,7 +463,7 @@ namespace ElviMex.Utils.Windows
             GetKeyValue(key, out objValue, typeof(T));
             ManageSpecialConversion(typeof(T), ref objValue);
 
-            return (T)objValue;
+            return (objValue != null) ? (T)objValue : default(T);
         }
 
         /// <summary>

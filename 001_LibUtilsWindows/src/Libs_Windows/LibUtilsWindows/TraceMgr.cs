@@ -46,9 +46,10 @@ namespace ElviMex.Utils.Windows
         {
             try
             {
-                StreamWriter sw = new StreamWriter(_strLogFilePath, true);
-                sw.WriteLine(strMsg);
-                sw.Close();
+                using (StreamWriter sw = new StreamWriter(_strLogFilePath, true))
+                {
+                    sw.WriteLine(strMsg);
+                }
                 return true;
             }
             catch (Exception e)
