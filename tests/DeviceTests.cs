@@ -32,7 +32,7 @@ namespace Program.Tests
             {
                 Sensor sensor = new Sensor(standIn.PortName);
                 DeviceException exception = Assert.Throws<DeviceException>(() => sensor.Init());
-                Assert.Equal(ArduinoSerialPortDevice.ERR_BAD_ANSWER, exception.ErrorCode);
+                Assert.Equal(ArduinoSerialPortDevice.ERR_ID_CHECKING, exception.ErrorCode);
                 Assert.Equal("Capteur", exception.DeviceName);
                 sensor.Close();
             }

@@ -58,6 +58,10 @@ namespace BrireNex
 
                 _strVersionDevice = msgReceived.Substring(_deviceNameForException.Length + 1);
             }
+            catch (DeviceException)
+            {
+                throw;
+            }
             catch (Exception excep)
             {
                 throw CreateDeviceException(ERR_BAD_ANSWER, excep);

@@ -308,6 +308,10 @@ namespace BrireNex
                     throw CreateDeviceException(ERR_COM_QUERY_TIME_OUT);
 
             }
+            catch (DeviceException excep) when (excep.ErrorCode == ERR_COM_QUERY_TIME_OUT)
+            {
+                throw;
+            }
             catch (Exception excep)
             {
                 throw CreateDeviceException(ERR_COM_QUERY_ERROR, excep);
