@@ -226,6 +226,11 @@ namespace BrireNex.Sprog
                 return CheckErrorAck(strAns);
 
             }
+            catch (DeviceException excep) when (excep.ErrorCode == ERR_COM_QUERY_TIME_OUT)
+            {
+                strAns = "";
+                return ERR_WAIT_TIMEOUT;
+            }
             catch (Exception)
             {
                 strAns = "";
