@@ -69,10 +69,10 @@ namespace BrireNex.UsbGCE
                 }
 
             }
-            catch (Exception)
+            catch (Exception excep)
             {
                 bAnswer = null;
-                return ERR_COM_QUERY;
+                throw CreateDeviceException(ERR_COM_QUERY, excep);
             }
 
             return 0;
@@ -158,7 +158,7 @@ namespace BrireNex.UsbGCE
                     {// On recherche la reponse dans la chaine recue
                         while ((i < bAnswer.Length) && !bFind)
                         {
-                            if ((bAnswer[i] == 's') && (i + 6 < bAnswer.Length) && (bAnswer[i + 1] == '1') && (bAnswer[i + 5] == '2'))
+                            if ((bAnswer[i] == 's') && (i + (NumberOfRelay * 4) - 2 < bAnswer.Length) && (bAnswer[i + 1] == '1') && (bAnswer[i + 5] == '2'))
                                 bFind = true;
                             if (!bFind) i++;
                         }
