@@ -23,6 +23,11 @@ namespace Example
             List<JmriDccDecoder> listDecoders = new DALJmriDccDecoder(args[0], null).LoadAllFiles(true);
             foreach (JmriDccDecoder decoder in listDecoders)
                 Console.WriteLine("Décodeur : " + decoder.FamilyWithModelsInfo);
+            if (listDecoders.Count == 0)
+            {
+                Console.Error.WriteLine("Aucun décodeur dans " + args[0]);
+                return 3;
+            }
 
             // Fiche locomotive dont les CV d'adresse viennent du traducteur
             LocoFile locoFile = new LocoFile { Name = "BB 9201", Comment = "Exemple", LocomotiveOwner = "Atelier",
