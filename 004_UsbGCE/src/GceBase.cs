@@ -71,7 +71,6 @@ namespace BrireNex.UsbGCE
             }
             catch (Exception excep)
             {
-                bAnswer = null;
                 throw CreateDeviceException(ERR_COM_QUERY, excep);
             }
 

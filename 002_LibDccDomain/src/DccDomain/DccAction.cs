@@ -162,14 +162,8 @@ namespace LibDccDomain
             {
                 bool fIsSame;
                 fIsSame = dccAction.CvAddress == iCv;
-                if (dccAction.PiAddress.HasValue || iPi.HasValue)
-                {
-                    fIsSame &= ((dccAction.PiAddress ?? -1) == (iPi ?? -1));
-                }
-                if (dccAction.SiAddress.HasValue || iSi.HasValue)
-                {
-                    fIsSame &= ((dccAction.SiAddress ?? -1) == (iSi ?? -1));
-                }
+                fIsSame &= ((dccAction.PiAddress ?? -1) == (iPi ?? -1));
+                fIsSame &= ((dccAction.SiAddress ?? -1) == (iSi ?? -1));
                 return fIsSame;
             };
         }
