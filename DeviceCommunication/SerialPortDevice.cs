@@ -81,7 +81,7 @@ namespace BrireNex
 
             this._dicErrMsg.Add(ERR_COM_READ_TIME_OUT, "Temps d'attente dépassé");
 
-            this._dicErrMsg.Add(ERR_COM_READ_MESSAGE, "Erreur de lecture d'un message sur le port " + CHAR_INSERT_SERIAL_PORT_NAME); ;
+            this._dicErrMsg.Add(ERR_COM_READ_MESSAGE, "Erreur de lecture d'un message sur le port " + CHAR_INSERT_SERIAL_PORT_NAME);
 
             this._dicErrMsg.Add(ERR_COM_QUERY_TIME_OUT, "Temps d'attente dépassé sur le port" + CHAR_INSERT_SERIAL_PORT_NAME);
 

@@ -100,7 +100,7 @@ namespace BrireNex.Sprog
                 return ERR_HD_ANS_ERROR;
             if (strAns.Contains("No Ack"))
                 return ERR_HD_ANS_NO_ACK;
-            return 0;
+            return NO_ERROR;
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace BrireNex.Sprog
             if (_lastModeApplied != null)
             {
                 sprogMode = _lastModeApplied;
-                return 0;
+                return NO_ERROR;
             }
             return GetMode(out sprogMode);
         }
@@ -147,7 +147,7 @@ namespace BrireNex.Sprog
 
             SprogMode actualSprogMode;
             long lResult = GetLastModeApplied(out actualSprogMode);
-            if (lResult != 0)
+            if (lResult != NO_ERROR)
                 return lResult;
             int iSpeedOffset = ((Convert.ToInt32(actualSprogMode._09_Sp14) + (Convert.ToInt32(actualSprogMode._10_Sp28) * 3) + Convert.ToInt32(actualSprogMode._11_Sp128)));
             if (iRawSpeed > 0)
@@ -156,7 +156,7 @@ namespace BrireNex.Sprog
                 iSpeed = iRawSpeed - iSpeedOffset;
             else
                 iSpeed = 0;
-            return 0;
+            return NO_ERROR;
         }
 
         /// <summary>
@@ -289,7 +289,7 @@ namespace BrireNex.Sprog
 
             // Initialisation des paramètres de base.
             long lrc = PortQuery("?\r", out _strDeviceIdentification);
-            if (lrc != 0)
+            if (lrc != NO_ERROR)
                 return lrc;
 
             _strDeviceIdentification = CleanAnswersMessage(_strDeviceIdentification);
@@ -300,7 +300,7 @@ namespace BrireNex.Sprog
             // Lecture du mode
             SprogMode sprogMode;
             lrc = GetMode(out sprogMode);
-            if (lrc != 0)
+            if (lrc != NO_ERROR)
                 return lrc;
 
             // Activation calcul d'erreur tans que pas activé
@@ -308,11 +308,11 @@ namespace BrireNex.Sprog
             {
                 sprogMode._03_CalcError = true;
                 lrc = SetMode(sprogMode);
-                if (lrc != 0)
+                if (lrc != NO_ERROR)
                     return lrc;
             }
 
-            return 0;
+            return NO_ERROR;
         }
 
         /// <summary>
@@ -329,7 +329,7 @@ namespace BrireNex.Sprog
                 return e.ErrorCode;
             }
 
-            return 0;
+            return NO_ERROR;
         }
 
         public long SetMode(SprogMode mode)
@@ -351,7 +351,7 @@ namespace BrireNex.Sprog
                 }
 
                 // Enregistrement
-                strCommand = string.Format("W\r", mode.CalculateDecValue());
+                strCommand = "W\r";
                 try
                 {
                     PortWrite(strCommand);
@@ -363,7 +363,7 @@ namespace BrireNex.Sprog
 
 
 
-                return 0;
+                return NO_ERROR;
             }
         }
 
@@ -378,7 +378,7 @@ namespace BrireNex.Sprog
                 long lrc;
                 string strValue;
                 lrc = PortQuery("M\r", out strValue);
-                if (lrc != 0)
+                if (lrc != NO_ERROR)
                     return lrc;
 
                 strValue = strValue.Replace("M=h", "");
@@ -387,7 +387,7 @@ namespace BrireNex.Sprog
                 // on enregistre aussi le mode pour la gestion applicatrion souhaitée
                 _lastModeApplied = mode;
 
-                return 0;
+                return NO_ERROR;
             }
         }
 
@@ -408,7 +408,7 @@ namespace BrireNex.Sprog
                     return e.ErrorCode;
                 }
 
-                return 0;
+                return NO_ERROR;
             }
         }
 
@@ -420,14 +420,14 @@ namespace BrireNex.Sprog
 
                 string strValue;
                 long lrc = PortQuery("Z\r", out strValue);
-                if (lrc != 0)
+                if (lrc != NO_ERROR)
                     return lrc;
 
                 bActivate = Convert.ToBoolean(Convert.ToInt32(strValue));
 
 
 
-                return 0;
+                return NO_ERROR;
             }
         }
 
@@ -494,7 +494,7 @@ namespace BrireNex.Sprog
                     return ERR_HD_ANS_NO_ACK;
                 }
                 
-                if (lrc != 0)
+                if (lrc != NO_ERROR)
                     return lrc;
 
                 strValue = CleanAnswersMessage(strValue);
@@ -505,7 +505,7 @@ namespace BrireNex.Sprog
                 if (strValue.Length == 0)
                 {
                     lrc = PortRead(out strValue, _iWaitCvAnswerTimeOut);
-                    if (lrc != 0)
+                    if (lrc != NO_ERROR)
                         return lrc;
 
                     strValue = CleanAnswersMessage(strValue);
@@ -513,7 +513,7 @@ namespace BrireNex.Sprog
 
                 // On vérifier que de manière brute -> permet de vérifier que l'on est OK à notre réponse
                 lrc = CheckErrorAck(strValue);
-                if (lrc != 0)
+                if (lrc != NO_ERROR)
                     return lrc;
 
                 // On enlève les espaces
@@ -529,7 +529,7 @@ namespace BrireNex.Sprog
                     return ERR_HD_GET_CV_INVALID_ANSWER;
                 }
 
-                return 0;
+                return NO_ERROR;
             }
         }
 
@@ -546,13 +546,13 @@ namespace BrireNex.Sprog
 
                 string strValue;
                 long lrc = PortQuery("S\r", out strValue);
-                if (lrc != 0)
+                if (lrc != NO_ERROR)
                     return lrc;
 
                 status = new SprogStatus(strValue);
 
 
-                return 0;
+                return NO_ERROR;
             }
         }
 
@@ -574,7 +574,7 @@ namespace BrireNex.Sprog
                     return e.ErrorCode;
                 }
 
-                return 0;
+                return NO_ERROR;
             }
         }
 
@@ -592,7 +592,7 @@ namespace BrireNex.Sprog
                     return e.ErrorCode;
                 }
 
-                return 0;
+                return NO_ERROR;
 
             }
         }
@@ -606,7 +606,7 @@ namespace BrireNex.Sprog
                 // Interrogation
                 string strValue;
                 long lrc = PortQuery("A\r", out strValue);
-                if (lrc != 0)
+                if (lrc != NO_ERROR)
                     return lrc;
 
                 strValue = strValue.Replace("= ", "");
@@ -616,7 +616,7 @@ namespace BrireNex.Sprog
                     return ERR_HD_GET_TEST_BENCH_ADDRESS_INVALID_ANSWER;
                 }
 
-                return 0;
+                return NO_ERROR;
 
             }
         }
@@ -645,7 +645,7 @@ namespace BrireNex.Sprog
 
                 int iOffsetSpeed;
                 long res = ApplySpeedOffset(iSpeedStep, out iOffsetSpeed);
-                if (res != 0)
+                if (res != NO_ERROR)
                     return res;
                 strCommand += string.Format("{0}\r", Math.Abs(iOffsetSpeed));
 
@@ -659,7 +659,7 @@ namespace BrireNex.Sprog
                     return e.ErrorCode;
                 }
 
-                return 0;
+                return NO_ERROR;
             }
         }
 
@@ -668,7 +668,7 @@ namespace BrireNex.Sprog
             // Récupération du mode en cours
             SprogMode currentMode;
             long lrc = GetLastModeApplied(out currentMode);
-            if (lrc != 0)
+            if (lrc != NO_ERROR)
                 return lrc;
 
             // Calcul de la vitesse à envoyer pour un E
@@ -693,7 +693,7 @@ namespace BrireNex.Sprog
                 return e.ErrorCode;
             }
 
-            return 0;
+            return NO_ERROR;
         }
 
         public long SetTestBenchFunction(int iAddress, int iFunction, bool bActivate)
@@ -827,7 +827,7 @@ namespace BrireNex.Sprog
                     return e.ErrorCode;
                 }
 
-                return 0;
+                return NO_ERROR;
             }
         }
 
@@ -841,8 +841,8 @@ namespace BrireNex.Sprog
 
                 List<byte> listBytes = new List<byte>();
 
-                BitArray byte1 = new BitArray(8, false);
-                BitArray byte2 = new BitArray(8, false); ;
+                BitArray byte1;
+                BitArray byte2 = new BitArray(8, false);
 
                 // Calcul et écrase du nécessaire pour l'adresse
                 byte1 = CreateBitArrayFromByte((byte)(0x80 + (iAddress % 0x40)));
@@ -874,7 +874,7 @@ namespace BrireNex.Sprog
                     return e.ErrorCode;
                 }
 
-                return 0;
+                return NO_ERROR;
             }
         }
     }

@@ -74,7 +74,7 @@ namespace BrireNex.UsbGCE
                 throw CreateDeviceException(ERR_COM_QUERY, excep);
             }
 
-            return 0;
+            return NO_ERROR;
         }
 
         /// <summary>
@@ -153,7 +153,7 @@ namespace BrireNex.UsbGCE
                     bFind = false;
 
                     i = 0;
-                    if (PortQueryGce("?", out bAnswer) == 0)
+                    if (PortQueryGce("?", out bAnswer) == NO_ERROR)
                     {// On recherche la reponse dans la chaine recue
                         while ((i < bAnswer.Length) && !bFind)
                         {
