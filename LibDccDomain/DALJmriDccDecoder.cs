@@ -810,18 +810,18 @@ namespace LibDccDomain
 					//mask
 					WriteMaskAttribute(ref xmlWriter, jmriVar.BitUsed);
 					if (jmriVar.DefaultValue != -1)
-						xmlWriter.WriteAttributeString(XML_ATT_VALUE_DEF, ((int)jmriVar.DefaultValue).ToString());
+						xmlWriter.WriteAttributeString(XML_ATT_VALUE_DEF, jmriVar.DefaultValue.ToString());
 					if (jmriVar.DecoderOutput != -1)
-						xmlWriter.WriteAttributeString(XML_ATT_MIN_OUT, ((int)jmriVar.DecoderOutput).ToString());
+						xmlWriter.WriteAttributeString(XML_ATT_MIN_OUT, jmriVar.DecoderOutput.ToString());
 
 					//min & max value
 					if (jmriVar.MinimumValue != -1 || jmriVar.MaximumValue != -1)
 					{
 						xmlWriter.WriteStartElement(strXmlNode);
 						if (jmriVar.MinimumValue != -1)
-							xmlWriter.WriteAttributeString(XML_ATT_VALUE_MIN, ((int)jmriVar.MinimumValue).ToString());
+							xmlWriter.WriteAttributeString(XML_ATT_VALUE_MIN, jmriVar.MinimumValue.ToString());
 						if (jmriVar.MaximumValue != -1)
-							xmlWriter.WriteAttributeString(XML_ATT_VALUE_MAX, ((int)jmriVar.MaximumValue).ToString());
+							xmlWriter.WriteAttributeString(XML_ATT_VALUE_MAX, jmriVar.MaximumValue.ToString());
 						xmlWriter.WriteEndElement();
 					}
 

@@ -258,7 +258,7 @@ namespace LibDccDomain
 
         #endregion
 
-        #region UIDALLocoFileImplementation
+        #region IDALLocoFileImplementation
 
         /// <summary>
         /// chargement de l'ensemble des fichiers de locomotive
@@ -427,9 +427,9 @@ namespace LibDccDomain
             xmlWriter.WriteEndElement(); //XML_ATTRIBUTE_PAIRS
             // CV Values
             xmlWriter.WriteStartElement(XML_VALUES);
-            foreach (DccAction iCv in locoFile.DccActionsList)
+            foreach (DccAction dccAction in locoFile.DccActionsList)
             {
-                if (!iCv.PiAddress.HasValue)
+                if (!dccAction.PiAddress.HasValue)
                 {
                     xmlWriter.WriteStartElement(XML_CV_VALUE);
                 }
@@ -437,14 +437,14 @@ namespace LibDccDomain
                 {
                     xmlWriter.WriteStartElement(XML_CV_INDEX_VALUE);
                 }
-                xmlWriter.WriteAttributeString(XML_ATT_CV_NAME, iCv.CvAddressFull);
-                xmlWriter.WriteAttributeString(XML_ATT_CV_VALUE, iCv.CvValue.ToString());
+                xmlWriter.WriteAttributeString(XML_ATT_CV_NAME, dccAction.CvAddressFull);
+                xmlWriter.WriteAttributeString(XML_ATT_CV_VALUE, dccAction.CvValue.ToString());
                 // cv indexé
-                if (iCv.PiAddress.HasValue)
+                if (dccAction.PiAddress.HasValue)
                 {
-                    xmlWriter.WriteAttributeString(XML_ICV_PI_VAL, iCv.PiAddress.GetValueOrDefault(-1).ToString());
-                    xmlWriter.WriteAttributeString(XML_ICV_SI_VAL, iCv.SiAddress.GetValueOrDefault(-1).ToString());
-                    xmlWriter.WriteAttributeString(XML_ICV, iCv.CvAddress.ToString());
+                    xmlWriter.WriteAttributeString(XML_ICV_PI_VAL, dccAction.PiAddress.GetValueOrDefault(-1).ToString());
+                    xmlWriter.WriteAttributeString(XML_ICV_SI_VAL, dccAction.SiAddress.GetValueOrDefault(-1).ToString());
+                    xmlWriter.WriteAttributeString(XML_ICV, dccAction.CvAddress.ToString());
                 }
                 xmlWriter.WriteEndElement();
             }

@@ -59,9 +59,7 @@ namespace LibDccDomain
             {
                 contenuFichier.Add(string.Format("{0};{1}", strKey, dicTranslation[strKey]));
             }
-            string[] arrLines = new string[contenuFichier.Count];
-            contenuFichier.CopyTo(arrLines);
-            File.WriteAllLines(strFilePath, arrLines);
+            File.WriteAllLines(strFilePath, contenuFichier);
         }
     }
 }

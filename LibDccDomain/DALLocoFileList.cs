@@ -52,9 +52,7 @@ namespace LibDccDomain
                 buffer.Add(BuildLineWithValues(currentLineValues));
             }
 
-            string[] arrLines = new string[buffer.Count];
-            buffer.CopyTo(arrLines);
-            File.WriteAllLines(fullPath, arrLines, Encoding.UTF8);
+            File.WriteAllLines(fullPath, buffer, Encoding.UTF8);
         }
     }
 }

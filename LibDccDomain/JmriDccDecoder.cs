@@ -103,7 +103,7 @@ namespace LibDccDomain
 
         public bool ContainsCV(int iCV)
         {
-            return (null == this._listVariablesCV.Find(JmriVariable.ByCvNumber(iCV))) ? false : true;
+            return null != this._listVariablesCV.Find(JmriVariable.ByCvNumber(iCV));
         }
         #endregion
 

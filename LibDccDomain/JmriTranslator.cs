@@ -10,7 +10,7 @@ namespace LibDccDomain
 
         public JmriTranslator() : base()
         {
-            _dicJmriToFrench = new Dictionary<string, string>(); ;
+            _dicJmriToFrench = new Dictionary<string, string>();
         }
 
         private string GetFinalKey(string strKey)

@@ -61,9 +61,9 @@ namespace LibDccDomain
         {
             get
             {
-                DccTranslator loco = new DccTranslator();
+                DccTranslator translator = new DccTranslator();
                 int iCalculatedValue;
-                if (loco.InvertLocomotiveID(this._listDccActions, out iCalculatedValue))
+                if (translator.InvertLocomotiveID(this._listDccActions, out iCalculatedValue))
                 {
                     return iCalculatedValue.ToString();
                 }
@@ -78,9 +78,9 @@ namespace LibDccDomain
         {
             get
             {
-                DccTranslator loco = new DccTranslator();
+                DccTranslator translator = new DccTranslator();
                 int iCalculatedValue;
-                if (loco.InvertLocomotiveID(this._listDccActions, out iCalculatedValue))
+                if (translator.InvertLocomotiveID(this._listDccActions, out iCalculatedValue))
                 {
                     return iCalculatedValue;
                 }
