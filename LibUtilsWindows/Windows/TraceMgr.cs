@@ -155,9 +155,7 @@ namespace ElviMex.Utils.Windows
 
         public bool AddStartMessage()
         {
-            bool bResOK = true;
-            return bResOK
-                & AppendMessageToLogFile("")
+            return AppendMessageToLogFile("")
                 & AppendMessageToLogFile("======================================================================================================")
                 & Add(TraceType.Info, "START APPLICATION : Let's go !")
                 & AppendMessageToLogFile("======================================================================================================");
@@ -165,9 +163,7 @@ namespace ElviMex.Utils.Windows
 
         public bool AddCloseMessage()
         {
-            bool bResOK = true;
-            return bResOK
-                & Add(TraceType.Info, "APPLICATION CLOSED")
+            return Add(TraceType.Info, "APPLICATION CLOSED")
                 & AppendMessageToLogFile("------------------------------------------------------------------------------------------------------");
         }
     }
